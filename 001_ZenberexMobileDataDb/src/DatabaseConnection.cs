@@ -228,7 +228,7 @@ namespace Zenberex.Mobile.Data.Db
 
         public int CreateTable<T>()
         {
-            return RunNowWithWriteLock(() => db.CreateTable<T>());
+            return RunNowWithWriteLock(() => (int)db.CreateTable<T>());
         }
 
         public int DropTable<T>()

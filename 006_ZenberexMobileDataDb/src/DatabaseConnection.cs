@@ -136,7 +136,7 @@ namespace Zenberex.Mobile.Data.Db
 
         public int CreateTable<T>()
         {
-            return this.RunNowWithWriteLock(() => db.CreateTable<T>());
+            return this.RunNowWithWriteLock(() => (int)db.CreateTable<T>());
         }
 
         public int DropTable<T>()

@@ -1,7 +1,7 @@
 namespace Zenberex.Mobile.Logging.Appenders
 {
     /// <summary>
-    /// Init and Append are empty, so entries given to this appender produce no output.
+    /// Writes each entry, formatted by its Formatter, as one line to the console.
     /// </summary>
     public class DebugConsoleAppender : AbstractAppender, IAppender
     {
@@ -14,7 +14,8 @@ namespace Zenberex.Mobile.Logging.Appenders
 			}
 
         public override void Append(LogEntry entry)
-        {           
+        {
+            System.Console.WriteLine(Formatter.Format(entry));
         }
     }
 }

@@ -1,7 +1,7 @@
 namespace Zenberex.Mobile.Logging.Appenders
 {
 	/// <summary>
-	/// Accepts every entry and writes nothing.
+	/// Writes each entry, formatted by its Formatter, as one line to the console.
 	/// </summary>
 	public class DebugConsoleAppender : AbstractAppender
 	{
@@ -15,6 +15,7 @@ namespace Zenberex.Mobile.Logging.Appenders
 
 		public override void Append(LogEntry entry)
 		{
+			System.Console.WriteLine(this.Formatter.Format(entry));
 		}
 	}
 }

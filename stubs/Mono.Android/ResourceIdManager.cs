@@ -1,0 +1,10 @@
+// Stands in for the Android runtime: resource ids need no update here.
+namespace Android.Runtime
+{
+	public static class ResourceIdManager
+	{
+		public static void UpdateIdValues()
+		{
+		}
+	}
+}
