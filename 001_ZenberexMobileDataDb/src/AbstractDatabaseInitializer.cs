@@ -245,9 +245,10 @@ namespace Zenberex.Mobile.Data.Db
                     // If database doesn't exists and the bundle contains one, copy it.
                     logger.Trace("Database is missing. Attempt to initialize from assets");
 
-                    // The asset stream is never assigned, so this branch only logs a warning and
-                    // returns; the copy code that follows is not reached as written.
-                    Stream input = null;
+                    // The asset is read from the app's bundle, the application's base folder; a
+                    // missing asset leaves input null, so only the warning below runs.
+                    var assetPath = Path.Combine(AppContext.BaseDirectory, DatabaseAssetFileName);
+                    Stream input = File.Exists(assetPath) ? File.OpenRead(assetPath) : null;
                     if (input == null)
                     {
                         // asset missing

@@ -205,9 +205,8 @@ namespace Zenberex.Mobile.Data.Db
                         m = ((UnaryExpression)property.Body).Operand as MemberExpression;
                     else
                         m = property.Body as MemberExpression;
-                    // A body that is not a member access leaves m null, and reading m.Member then
-                    // throws NullReferenceException before this check can run.
-                    var propInfo = m.Member as PropertyInfo;
+                    // A body that is not a member access leaves m null, which this check reports.
+                    var propInfo = m?.Member as PropertyInfo;
                     if (propInfo == null)
                     {
                         throw new ArgumentException("The lambda expression 'property' should point to a valid Property");

@@ -114,9 +114,9 @@ namespace Zenberex.Mobile.Data.Db
                         body = property.Body as MemberExpression;
                     }
 
-                    // A lambda whose body is not a member access leaves body null, which throws
-                    // here before the check below.
-                    var propertyInfo = body.Member as PropertyInfo;
+                    // A lambda whose body is not a member access leaves body null, which the
+                    // check below reports.
+                    var propertyInfo = body?.Member as PropertyInfo;
 
                     if (propertyInfo == null)
                     {
