@@ -71,7 +71,7 @@ namespace Zenberex.Mobile.Tests
             Directory.CreateDirectory(folder);
         }
 
-        public void Dispose()
+        public virtual void Dispose()
         {
             Directory.Delete(folder, true);
         }

@@ -195,11 +195,13 @@ namespace Zenberex.Mobile.Cache.Storage
             {
                 return null;
             }
-            // An expired entry is returned as normal when Delete is not enabled.
-            if (value.ExpiresAt < DateTime.UtcNow && this.HasOption(CacheOptions.Delete))
+            // An expired entry reads as a miss; it is removed only when Delete is enabled.
+            if (value.ExpiresAt < DateTime.UtcNow)
             {
-                // remove entry and return null while we're at it
-                this.db.Delete(value);
+                if (this.HasOption(CacheOptions.Delete))
+                {
+                    this.db.Delete(value);
+                }
                 return null;
             }
             return value.Value;
