@@ -1,30 +1,8 @@
 using System;
 using System.IO;
-using SQLite;
 using Zenberex.Mobile.Data.Db;
 using Zenberex.Mobile.Logging;
 using Zenberex.Mobile.Logging.Appenders;
-
-public class Word
-{
-    [PrimaryKey, AutoIncrement]
-    public int Id { get; set; }
-    public string Text { get; set; }
-}
-
-class WordsInitializer : AbstractDatabaseInitializer
-{
-    public WordsInitializer()
-    {
-        DatabaseFileName = "android-example.db";
-        SchemaKey = "example";
-    }
-
-    protected override void UpgradeDatabaseSchema(ISQDatabase db, int oldVersion)
-    {
-        db.CreateTable<Word>();
-    }
-}
 
 static class Program
 {
