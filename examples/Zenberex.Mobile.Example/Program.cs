@@ -31,8 +31,10 @@ static class Program
             db.Insert(new Word { Text = word });
             disk.Store(word, Encoding.UTF8.GetBytes(word), TimeSpan.FromHours(1));
             database.StoreObject(word, new Word { Text = word }, TimeSpan.FromHours(1));
-            Console.WriteLine("disk cache: {0} -> {1}", word, Encoding.UTF8.GetString(disk.Read(word)));
-            Console.WriteLine("database cache: {0} -> {1}", word, database.ReadObject<Word>(word).Text);
+            var bytes = disk.Read(word);
+            var cached = database.ReadObject<Word>(word);
+            Console.WriteLine("disk cache: {0} -> {1}", word, bytes == null ? "(miss)" : Encoding.UTF8.GetString(bytes));
+            Console.WriteLine("database cache: {0} -> {1}", word, cached == null ? "(miss)" : cached.Text);
         }
         foreach (var row in db.All<Word>())
             Console.WriteLine("row {0}: {1}", row.Id, row.Text);
