@@ -106,9 +106,19 @@ namespace Zenberex.Mobile.Data.Db
 		public virtual ISQDatabase OpenDatabase()
 		{
 			InitDatabaseConnection();
-			var db = new DatabaseConnection(CreateConnection());
-			InitializeAutoVacuumMode(db);
-			InitializeDatabase(db);
+			var connection = CreateConnection();
+			var db = new DatabaseConnection(connection);
+			try
+			{
+				InitializeAutoVacuumMode(db);
+				InitializeDatabase(db);
+			}
+			catch
+			{
+				// A failed open releases its file before the exception goes on.
+				connection.Dispose();
+				throw;
+			}
 			return db;
 		}
 
@@ -169,14 +179,14 @@ namespace Zenberex.Mobile.Data.Db
 					Key = schemaDbVersionKey,
 					Value = DatabaseVersion.ToString()
 				};
-				// The insert runs asynchronously and is not awaited, so UpgradeDatabaseSchema may
-				// start before the version row is written; the write and the upgrade both go
-				// through the same connection lock.
-				db.InsertAsync(dbSetting);
-
 				InternalLog.Trace("Upgrade database schema from version {0} to {1}", 0, DatabaseVersion);
 				// Make sure everything is OK. So upgrade (from 0 => DatabaseVersion).
 				this.UpgradeDatabaseSchema(db, 0);
+
+				// The version row is written only once the upgrade returned, so an upgrade that
+				// throws runs again on the next open. The insert runs asynchronously and is not
+				// awaited.
+				db.InsertAsync(dbSetting);
 			}
 			else
 			{
@@ -191,13 +201,14 @@ namespace Zenberex.Mobile.Data.Db
 				if (currentVersion != DatabaseVersion)
 				{
 					dbSetting.Value = DatabaseVersion.ToString();
-					// This update is also not awaited, so the stored version can change before the
-					// upgrade finishes, and it stays changed if the upgrade throws.
-					db.UpdateAsync(dbSetting);
                         
 					InternalLog.Trace("Upgrade database schema from version {0} to {1}", currentVersion, DatabaseVersion);
 					// We got ourself a database with current version; upgrade!
 					this.UpgradeDatabaseSchema(db, currentVersion);
+
+					// As above, the new version is stored only after the upgrade; this update is
+					// also not awaited.
+					db.UpdateAsync(dbSetting);
 				}
 			}
 		}
@@ -234,8 +245,9 @@ namespace Zenberex.Mobile.Data.Db
 
 			if (fileInfo.Exists && fileInfo.Length == 0)
 			{
-				// Clear file if database is 0 bytes.
+				// Clear file if database is 0 bytes; the refresh drops FileInfo's cached state.
 				fileInfo.Delete();
+				fileInfo.Refresh();
 			}
 			
 			if (!fileInfo.Exists)

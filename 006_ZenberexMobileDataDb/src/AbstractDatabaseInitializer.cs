@@ -52,9 +52,19 @@ namespace Zenberex.Mobile.Data.Db
         public virtual ISQDatabase OpenDatabase()
         {
             this.InitDatabaseConnection();
-            var database = new DatabaseConnection(this.CreateConnection());
-            this.InitializeAutoVacuumMode(database);
-            this.InitializeDatabase(database);
+            var connection = this.CreateConnection();
+            var database = new DatabaseConnection(connection);
+            try
+            {
+                this.InitializeAutoVacuumMode(database);
+                this.InitializeDatabase(database);
+            }
+            catch
+            {
+                // A failed open releases its file before the exception goes on.
+                connection.Dispose();
+                throw;
+            }
             return database;
         }
 
@@ -168,8 +178,8 @@ namespace Zenberex.Mobile.Data.Db
         }
         
         /// <summary>
-        /// Reads the stored version for this SchemaKey, writes the new version, then runs the
-        /// upgrade from the old one. A missing row counts as version 0.
+        /// Reads the stored version for this SchemaKey, runs the upgrade from the old one, then
+        /// writes the new version. A missing row counts as version 0.
         /// </summary>
         private void InitializeNewConnectionInternal(ISQDatabase db)
         {
@@ -181,11 +191,11 @@ namespace Zenberex.Mobile.Data.Db
             if (settings == null)
             {
                 settings = new CommonDatabaseSettings { Key = dbVersionEntryKey, Value = DatabaseVersion.ToString() };
-                // The version row is stored through a background task, so the write may still be
-                // pending when the upgrade runs.
-                db.InsertAsync(settings);
                 InternalLog.Trace("Upgrade database schema from version {0} to {1}", 0, DatabaseVersion);
                 this.UpgradeDatabaseSchema(db, 0);
+                // The version row is stored through a background task, and only once the upgrade
+                // returned, so an upgrade that throws runs again on the next open.
+                db.InsertAsync(settings);
             }
             else
             {
@@ -200,9 +210,9 @@ namespace Zenberex.Mobile.Data.Db
                 // oldVersion may then exceed the current version.
                 if (existingVersion != DatabaseVersion) {
                     settings.Value = DatabaseVersion.ToString();
-                    db.UpdateAsync(settings);
                     InternalLog.Trace("Upgrade database schema from version {0} to {1}", existingVersion, DatabaseVersion);
                     this.UpgradeDatabaseSchema(db, existingVersion);
+                    db.UpdateAsync(settings);
                 }
             }
         }
@@ -231,8 +241,12 @@ namespace Zenberex.Mobile.Data.Db
 
             // If an empty file does not exist, we cannot share it between connections, so remove the empty file
             // and let the database recreate the file with the correct schema
+            // FileInfo caches its state, so it is refreshed after the delete for the check below.
             if (databaseFile.Exists && databaseFile.Length == 0)
+            {
                 databaseFile.Delete();
+                databaseFile.Refresh();
+            }
 
             if (!databaseFile.Exists)
             {

@@ -38,6 +38,7 @@ namespace Zenberex.Mobile.Tests
     {
         readonly string folder;
         public readonly List<int> Upgrades = new List<int>();
+        public bool Fails;
 
         public TestInitializer(string folder, string schemaKey = "default", int version = 1)
         {
@@ -56,6 +57,8 @@ namespace Zenberex.Mobile.Tests
         {
             Upgrades.Add(oldVersion);
             db.CreateTable<Item>();
+            if (Fails)
+                throw new InvalidOperationException("upgrade failed");
         }
     }
 
@@ -137,6 +140,20 @@ namespace Zenberex.Mobile.Tests
             WaitForVersion(db, second);
             var upgraded = new TestInitializer(folder, "first", 3);
             WaitForVersion(new DatabaseManager().GetDatabase("first", upgraded), upgraded);
+            Assert.Equal(new[] { 1 }, upgraded.Upgrades);
+        }
+
+        [Fact]
+        public void FailedUpgradeRunsAgainOnTheNextOpen()
+        {
+            Assert.Throws<InvalidOperationException>(() => new TestInitializer(folder) { Fails = true }.OpenDatabase());
+            var created = new TestInitializer(folder);
+            Open(created);
+            Assert.Equal(new[] { 0 }, created.Upgrades);
+
+            Assert.Throws<InvalidOperationException>(() => new TestInitializer(folder, "default", 2) { Fails = true }.OpenDatabase());
+            var upgraded = new TestInitializer(folder, "default", 2);
+            WaitForVersion(new DatabaseManager().GetDatabase("default", upgraded), upgraded);
             Assert.Equal(new[] { 1 }, upgraded.Upgrades);
         }
 
