@@ -75,6 +75,19 @@ namespace Zenberex.Mobile.Tests
         }
 
         [Fact]
+        public async Task NeverExpiresKeepsAnExpiredEntry()
+        {
+            cache.Store("old", Bytes("old"), Expired);
+            cache.SetOption(CacheOptions.NeverExpires, true);
+
+            Assert.Equal("old", Text(cache.Read("old")));
+            cache.Copy("old", "copy");
+            Assert.Equal("old", Text(cache.Read("copy")));
+            await cache.Vacuum();
+            Assert.True(IsStored("old"));
+        }
+
+        [Fact]
         public void RemoveAndRemoveAllDeleteEntries()
         {
             cache.Store("a", Bytes("a"), Hour);
@@ -190,15 +203,6 @@ namespace Zenberex.Mobile.Tests
         }
 
         [Fact]
-        public void NeverExpiresReadsAnExpiredEntry()
-        {
-            cache.Store("old", Bytes("old"), Expired);
-            cache.SetOption(CacheOptions.NeverExpires, true);
-
-            Assert.Equal("old", Text(cache.Read("old")));
-        }
-
-        [Fact]
         public void SubFolderStartsWithTheParentsOptions()
         {
             cache.SetOption(CacheOptions.Write, false);
@@ -228,6 +232,16 @@ namespace Zenberex.Mobile.Tests
             Assert.True(File.Exists(sub.GetPathForKey("stale")));
             await cache.Vacuum(true);
             Assert.False(File.Exists(sub.GetPathForKey("stale")));
+        }
+
+        [Fact]
+        public async Task VacuumKeepsFilesThatAreNotEntries()
+        {
+            var notes = Path.Combine(folder, "cache", "notes.txt");
+            File.WriteAllText(notes, "kept");
+
+            await cache.Vacuum();
+            Assert.True(File.Exists(notes));
         }
     }
 

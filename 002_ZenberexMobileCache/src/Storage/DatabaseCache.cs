@@ -129,8 +129,12 @@ namespace Zenberex.Mobile.Cache.Storage
             return Task.Factory.StartNew(() =>
             {
                 var now = DateTime.UtcNow;
-                // Deletes expired rows from the whole table, not only this folder.
-                this.db.Delete<DatabaseCacheEntry>(sql => sql.Where(t => t.ExpiresAt < now));
+                // Deletes expired rows from the whole table, not only this folder; none while
+                // entries never expire.
+                if (!this.HasOption(CacheOptions.NeverExpires))
+                {
+                    this.db.Delete<DatabaseCacheEntry>(sql => sql.Where(t => t.ExpiresAt < now));
+                }
                 this.db.Vacuum();
             }, TaskCreationOptions.LongRunning);
         }
@@ -169,8 +173,8 @@ namespace Zenberex.Mobile.Cache.Storage
             if (value != null)
             {
                 // An expired source is never copied, whether or not the Delete option lets it be
-                // removed.
-                if (value.ExpiresAt < DateTime.UtcNow)
+                // removed, unless entries never expire.
+                if (value.ExpiresAt < DateTime.UtcNow && !this.HasOption(CacheOptions.NeverExpires))
                 {
                     // remove entry and do not copy
                     // also do not return data
@@ -195,8 +199,9 @@ namespace Zenberex.Mobile.Cache.Storage
             {
                 return null;
             }
-            // An expired entry reads as a miss; it is removed only when Delete is enabled.
-            if (value.ExpiresAt < DateTime.UtcNow)
+            // An expired entry reads as a miss, unless entries never expire; it is removed only
+            // when Delete is enabled.
+            if (value.ExpiresAt < DateTime.UtcNow && !this.HasOption(CacheOptions.NeverExpires))
             {
                 if (this.HasOption(CacheOptions.Delete))
                 {

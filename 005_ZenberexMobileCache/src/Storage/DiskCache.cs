@@ -256,7 +256,7 @@ namespace Zenberex.Mobile.Cache.Storage
 		}
 
 		/// <summary>
-		/// Any unreadable or short file counts as expired, so Vacuum deletes it.
+		/// Any unreadable or short entry file counts as expired, so Vacuum deletes it.
 		/// </summary>
 		bool IsFileExpired_Internal (FileInfo file)
 		{
@@ -290,10 +290,10 @@ namespace Zenberex.Mobile.Cache.Storage
 			do {
 				// Remove Expired files (Write Lock)
 				try {
-					// Deletes any expired file in the folder regardless of extension. A failure
+					// Deletes any expired file in the folder that ends in FileNameExtension. A failure
 					// aborts the rest of this folder but not the walk.
 					PerformWithWriteLock (delegate {
-						var filesToDelete = directory.GetFiles ().Where (f => IsFileExpired_Internal (f)).ToList ();
+						var filesToDelete = directory.GetFiles ().Where (f => f.Name.EndsWith (FileNameExtension) && IsFileExpired_Internal (f)).ToList ();
 						foreach (var file in filesToDelete) {
 							file.Delete ();
 						}
