@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 using Zenberex.Mobile.Logging;
 using Zenberex.Mobile.Logging.Appenders;
@@ -88,6 +90,15 @@ namespace Zenberex.Mobile.Tests
         }
 
         [Fact]
+        public void ParallelEntriesReachTheFileWhole()
+        {
+            var text = LogToFile(LogLevel.Trace, log => Parallel.For(0, 10000, i => log.Info("line {0}", i)));
+
+            var expected = Enumerable.Range(0, 10000).Select(i => $"[{tag}] [Info ] line {i}");
+            Assert.Equal(expected.OrderBy(l => l), text.Split('\n', StringSplitOptions.RemoveEmptyEntries).OrderBy(l => l));
+        }
+
+        [Fact]
         public void FileAppenderOverwritesOrRollsOverOnInit()
         {
             Directory.CreateDirectory(folder);
@@ -113,9 +124,8 @@ namespace Zenberex.Mobile.Tests
                 LogManager.Instance.AddAppender(new FileAppender(file), new DebugConsoleAppender());
                 var log = LogManager.GetCurrentClassLogger(this);
                 log.Info("both");
-                LogManager.Instance.RemoveAppendersOfType<FileAppender>();
-                // The file holds its line only once the appender was disposed: its writer is buffered.
                 Assert.Contains("both", File.ReadAllText(file.FullName));
+                LogManager.Instance.RemoveAppendersOfType<FileAppender>();
                 log.Info("console");
                 LogManager.Instance.ClearAppenders();
                 log.Info("nobody");

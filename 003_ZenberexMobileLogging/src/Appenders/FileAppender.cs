@@ -7,6 +7,7 @@ namespace Zenberex.Mobile.Logging.Appenders
     public class FileAppender : AbstractAppender, IAppender, IDisposable
     {
         private StreamWriter writer;
+        private readonly object writeLock = new object ();
 
         public FileInfo File {get; private set;}
         public bool Overwrite { get; set; }
@@ -62,7 +63,8 @@ namespace Zenberex.Mobile.Logging.Appenders
             }
 
             // I know, probably not the best encoding to use on all platforms...
-            writer = new StreamWriter (File.FullName, true, System.Text.Encoding.UTF8, BufferSize);
+            // Each entry is flushed as it is written, so a crash loses no written line.
+            writer = new StreamWriter (File.FullName, true, System.Text.Encoding.UTF8, BufferSize) { AutoFlush = true };
         }
 
         public override void Append (LogEntry entry)
@@ -76,8 +78,10 @@ namespace Zenberex.Mobile.Logging.Appenders
                 // Don't crash in weird situation
                 try {
                     // Write errors are swallowed so logging never throws into the caller;
-                    // formatter exceptions are not caught.
-                    writer.WriteLine (line);
+                    // formatter exceptions are not caught. One thread writes at a time.
+                    lock (writeLock) {
+                        writer.WriteLine (line);
+                    }
                 } catch(IOException) {
                 }
             }

@@ -30,6 +30,7 @@ namespace Zenberex.Mobile.Logging.Appenders
 		public int BufferSize { get; set; }
 
 		private StreamWriter writer = null;
+		private readonly object writeLock = new object();
 
 		public override void Init()
 		{
@@ -61,8 +62,8 @@ namespace Zenberex.Mobile.Logging.Appenders
 			if (!folder.Exists) folder.Create();
 
 			// Opened in append mode, so without Overwrite or rotation the file keeps growing
-			// across runs.
-			writer = new StreamWriter(File.FullName, true, Encoding.UTF8, BufferSize);
+			// across runs. Each entry is flushed as it is written, so a crash loses no written line.
+			writer = new StreamWriter(File.FullName, true, Encoding.UTF8, BufferSize) { AutoFlush = true };
 		}
 
 		public override void Append(LogEntry entry)
@@ -72,7 +73,11 @@ namespace Zenberex.Mobile.Logging.Appenders
 			var text = this.Formatter.Format(entry);
 			try
 			{
-				writer.WriteLine(text);
+				// One thread writes at a time.
+				lock (writeLock)
+				{
+					writer.WriteLine(text);
+				}
 			}
 			catch (IOException)
 			{
