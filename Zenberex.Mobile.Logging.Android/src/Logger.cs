@@ -40,7 +40,7 @@ namespace Zenberex.Mobile.Logging
 		{
 			// Levels are numbered downward by severity (Trace 64 to Fatal 2), so a larger minimum
 			// lets more through; None is 0 and blocks every level.
-			return (int)Manager.Level >= (int)level;
+			return Manager.Level >= level;
 		}
 
 		private LogEntry CreateLogEntry(Exception ex, string loggerTag, LogLevel level, string format, params object[] args)
