@@ -244,10 +244,10 @@ namespace Zenberex.Mobile.Cache.Storage
 							}
 						}
 
-						// Payload length, not an offset: e.g. a 108-byte file gives 100. The cast
-						// overflows for payloads above int.MaxValue.
-						var headerOffset = (int)(filelen - buffer.Length);
-						reader (stream, headerOffset);
+						// A 108-byte file gives 100. The cast overflows for payloads above
+						// int.MaxValue.
+						var payloadLength = (int)(filelen - buffer.Length);
+						reader (stream, payloadLength);
 					}
 				} else {
 					reader (null, 0);
