@@ -17,7 +17,7 @@ namespace Zenberex.Mobile.Tests
     }
 
     /// <summary>
-    /// The jobs that DiskCache and DatabaseCache share, run once for each.
+    /// What DiskCache and DatabaseCache both do, run once for each.
     /// </summary>
     public abstract class CacheTests : TempFolderTest
     {
